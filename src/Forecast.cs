@@ -99,8 +99,7 @@ namespace IdForecast
 			double Total = 0;
 			foreach (double Number in Data) 
 			{
-				double d = (double)Number;
-				Total += d;
+				Total += Number;
 			}
 			return(Total);
 		}
