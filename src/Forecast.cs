@@ -116,15 +116,9 @@ namespace IdForecast
 		// calculates slope of linear regression
 		private double Slope(double[] Xs, double[] Ys) 
 		{
-			double One = Xs.Length * Sum(MultiplyXY(Xs, Ys));
-			double Two = Sum(Xs) * Sum(Ys);
-			double Three = One - Two;
-			double A = Three;
+			double A = Xs.Length * Sum(MultiplyXY(Xs, Ys)) - Sum(Xs) * Sum(Ys);
 		
-			double A1 = Xs.Length * Sum(Square(Xs));
-			double A2 = Math.Pow(Sum(Xs), 2);
-			double A3 = A1 - A2;
-			double B = A3;
+			double B = Xs.Length * Sum(Square(Xs)) - Math.Pow(Sum(Xs), 2);
 					
 			// The result is the least-squares slope, (n*Sum(xy) - Sum(x)*Sum(y)) / (n*Sum(x^2) -
 			// Sum(x)^2). For X = 1,2,3 and Y = 2,4,6 it gives (3*28 - 6*12)/(3*14 - 36) = 12/6 =
@@ -179,26 +173,17 @@ namespace IdForecast
 		private double RSQ(double[] Xs, double[] Ys) 
 		{
 
-			double One = Xs.Length * Sum(MultiplyXY(Xs, Ys));
-			double Two = Sum(Xs) * Sum(Ys);
-			double Three = One - Two;
-			double A = Three;
+			double A = Xs.Length * Sum(MultiplyXY(Xs, Ys)) - Sum(Xs) * Sum(Ys);
 
 
-			double A1 = Xs.Length * Sum(Square(Xs));
-			double A2 = Math.Pow(Sum(Xs), 2);
-			double A3 = A1 - A2;
-			double B = A3;
+			double B = Xs.Length * Sum(Square(Xs)) - Math.Pow(Sum(Xs), 2);
 		
 			// Here B and C are the square roots of n times the sum of squares minus the squared
 			// sum, for X and Y. The result is the squared Pearson correlation, always in 0..1
 			// apart from rounding.
 			B = Math.Pow(B,0.5);
 		
-			double C1 = Ys.Length * Sum(Square(Ys));
-			double C2 = Math.Pow(Sum(Ys), 2);
-			double C3 = C1 - C2;
-			double C = C3;
+			double C = Ys.Length * Sum(Square(Ys)) - Math.Pow(Sum(Ys), 2);
 		
 		
 			C = Math.Pow(C,0.5);					
